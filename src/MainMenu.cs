@@ -117,7 +117,7 @@ public class MainMenu : MonoBehaviour
     private void StartNewGame()
     {
         Time.timeScale = 1f; // Reprends le jeu
-        SceneManager.LoadScene("Level1Scene");
+        SceneManager.LoadScene("SampleScene");
     }
 
     /// <summary>
