@@ -353,7 +353,7 @@ public class PlayerMovements : MonoBehaviour
     }
 
     /// <summary>
-    /// Maps each level name to the next; on Level5Scene no branch matches, so nothing loads.
+    /// Maps each level name to the next; on Level5Scene the scene's MainMenu shows the victory screen.
     /// </summary>
     void ChargerNiveauSuivant()
     {
@@ -374,6 +374,10 @@ public class PlayerMovements : MonoBehaviour
         else if (currentScene == "Level4Scene")
         {
             SceneManager.LoadScene("Level5Scene"); // Nom du Niveau 5
+        }
+        else if (EstNiveauCinq())
+        {
+            FindFirstObjectByType<MainMenu>().ShowVictoryScreen(); // Dernier niveau : écran de victoire
         }
     }
     void SuivreJoueurCamera()
