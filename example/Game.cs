@@ -50,31 +50,31 @@ public static class Game
     {
         string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
         GameObject player = Find("Player"), target = words.Length == 2 ? Find(words[1]) : null;
-        KeyCode[] keys = words.Select(word => Enum.TryParse(word, out KeyCode key) && Enum.IsDefined(key) ? key : (KeyCode)(-1)).ToArray();
+        KeyCode[] keys = Array.Empty<KeyCode>();
         int frames = 1;
         if (words.Length == 2 && words[0] == "wait" && float.TryParse(words[1], CultureInfo.InvariantCulture, out float seconds))
         {
             frames = (int)Math.Round(seconds / FrameLength);
-            keys = Array.Empty<KeyCode>();
         }
         else if (words.FirstOrDefault() == "click" && target?.GetComponent<Button>() != null)
         {
             target.GetComponent<Button>().onClick.Invoke();
-            keys = Array.Empty<KeyCode>();
         }
         else if (words.FirstOrDefault() == "touch" && player != null && target?.GetComponent<Collider2D>() != null)
         {
             player.SendMessage("OnTriggerEnter2D", target.GetComponent<Collider2D>());
-            keys = Array.Empty<KeyCode>();
         }
         else if (line.Trim() == "land" && player != null)
         {
             player.SendMessage("OnCollisionEnter2D", new Collision2D { contacts = new[] { new ContactPoint2D { normal = Vector2.up } } });
             var body = player.GetComponent<Rigidbody2D>();
             body.linearVelocity = new Vector2(body.linearVelocity.x, 0); // Le sol arrête la chute
-            keys = Array.Empty<KeyCode>();
         }
-        else if (keys.Contains((KeyCode)(-1)))
+        else if (words.All(word => Enum.IsDefined(typeof(KeyCode), word)))
+        {
+            keys = words.Select(Enum.Parse<KeyCode>).ToArray();
+        }
+        else
         {
             Console.WriteLine("unknown command or name: " + line);
             return;
