@@ -49,22 +49,23 @@ public static class Game
     public static void Run(string line)
     {
         string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        string verb = words.Length == 2 ? words[0] : line.Trim();
         GameObject player = Find("Player"), target = words.Length == 2 ? Find(words[1]) : null;
         KeyCode[] keys = Array.Empty<KeyCode>();
         int frames = 1;
-        if (words.Length == 2 && words[0] == "wait" && float.TryParse(words[1], CultureInfo.InvariantCulture, out float seconds))
+        if (verb == "wait" && words.Length == 2 && float.TryParse(words[1], CultureInfo.InvariantCulture, out float seconds))
         {
             frames = (int)Math.Round(seconds / FrameLength);
         }
-        else if (words.FirstOrDefault() == "click" && target?.GetComponent<Button>() != null)
+        else if (verb == "click" && target?.GetComponent<Button>() != null)
         {
             target.GetComponent<Button>().onClick.Invoke();
         }
-        else if (words.FirstOrDefault() == "touch" && player != null && target?.GetComponent<Collider2D>() != null)
+        else if (verb == "touch" && player != null && target?.GetComponent<Collider2D>() != null)
         {
             player.SendMessage("OnTriggerEnter2D", target.GetComponent<Collider2D>());
         }
-        else if (line.Trim() == "land" && player != null)
+        else if (verb == "land" && player != null)
         {
             player.SendMessage("OnCollisionEnter2D", new Collision2D { contacts = new[] { new ContactPoint2D { normal = Vector2.up } } });
             var body = player.GetComponent<Rigidbody2D>();
