@@ -94,14 +94,14 @@ public class MainMenu : MonoBehaviour
 
     /// <summary>
     /// Opening the menu sets timeScale to 0, which also freezes anything driven by Time.deltaTime
-    /// until the menu closes.
+    /// until the menu closes, or on past that while the victory screen is shown.
     /// </summary>
     private void ToggleMenu()
     {
         if (menuPanel.activeSelf)
         {
             menuPanel.SetActive(false);
-            Time.timeScale = 1f; // Reprend le jeu
+            Time.timeScale = victoryPanel != null && victoryPanel.activeSelf ? 0f : 1f; // Reprend le jeu, sauf derrière l'écran de victoire
         }
         else
         {
@@ -178,7 +178,10 @@ public class MainMenu : MonoBehaviour
         }
 
         victoryPanel.SetActive(true);
-        victoryMessageText.text = "Félicitations ! Vous avez terminé le dernier niveau et sauvé la forêt !";
+        if (victoryMessageText != null)
+        {
+            victoryMessageText.text = "Félicitations ! Vous avez terminé le dernier niveau et sauvé la forêt !";
+        }
         // The game stays paused until a victory button runs ReplayGame or QuitGame, both of which
         // restore timeScale.
         Time.timeScale = 0f; // Met le jeu en pause

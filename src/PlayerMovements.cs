@@ -272,6 +272,18 @@ public class PlayerMovements : MonoBehaviour
             isQuickFalling = false;
         }
     }
+
+    /// <summary>
+    /// Leaving the ground, as when walking off a platform edge, ends the ground jump until the next
+    /// landing; leaving a wall off the ground layer does not.
+    /// </summary>
+    void OnCollisionExit2D(Collision2D collision)
+    {
+        if ((groundLayer & (1 << collision.gameObject.layer)) != 0)
+        {
+            isGrounded = false;
+        }
+    }
     void OnTriggerEnter2D(Collider2D other)
     {
         if (other.gameObject.CompareTag("Collectible"))

@@ -138,6 +138,10 @@ public class GameTests
         Assert.Contains("♪ saut", output.ToString());
         Play("", "Space");
         Assert.True(Speed < 10f);
+        Play("land");
+        Game.Find("Player").SendMessage("OnCollisionExit2D", new Collision2D { gameObject = Game.Find("Ground") });
+        Play("Space");
+        Assert.Equal(0f, Speed);
     }
 
     [Fact]
@@ -243,6 +247,12 @@ public class GameTests
         Play("click VictoryRestartButton");
         Assert.Equal(("Level5Scene", 1f), (Scene, Time.timeScale));
         Assert.Null(Game.Find("VictoryPanel"));
+        Game.Load("Level5Scene");
+        Get<MainMenu>("MainMenu").victoryMessageText = null;
+        Play("");
+        FreeCaptive();
+        Play("touch CaptivePnj", "wait 2.1");
+        Assert.Equal((0f, true), (Time.timeScale, Game.Find("VictoryPanel") != null));
     }
 
     [Fact]

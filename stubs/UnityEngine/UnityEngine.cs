@@ -269,6 +269,7 @@ namespace UnityEngine
 
     public class Collision2D
     {
+        public GameObject gameObject;
         public ContactPoint2D[] contacts;
     }
 
