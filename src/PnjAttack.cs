@@ -23,6 +23,6 @@ public class PnjAttack : MonoBehaviour
 
     void LaunchVentAttack()
     {
-        GameObject ventInstance = Instantiate(ventPrefab, ventSpawnPoint.position, Quaternion.identity);
+        Instantiate(ventPrefab, ventSpawnPoint.position, Quaternion.identity);
     }
 }
