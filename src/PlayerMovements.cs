@@ -17,7 +17,7 @@ public class PlayerMovements : MonoBehaviour
 
     private Rigidbody2D rb;
     private bool isGrounded;
-    private bool canDoubleJump;
+    private bool hasDoubleJumped;
     private SpriteRenderer spriteRenderer;
 
     public Text scoreText;
@@ -118,7 +118,7 @@ public class PlayerMovements : MonoBehaviour
     }
 
     /// <summary>
-    /// canDoubleJump is true once the extra jump is spent; it is cleared only on landing.
+    /// hasDoubleJumped is set once the extra jump is spent; it is cleared only on landing.
     /// </summary>
     void GérerSaut()
     {
@@ -128,10 +128,10 @@ public class PlayerMovements : MonoBehaviour
             {
                 Sauter();
             }
-            else if (PlayerStats.hasDoubleJump && !isGrounded && !canDoubleJump)
+            else if (PlayerStats.hasDoubleJump && !isGrounded && !hasDoubleJumped)
             {
                 EffectuerDoubleSaut();
-                canDoubleJump = true;
+                hasDoubleJumped = true;
             }
         }
 
@@ -263,7 +263,7 @@ public class PlayerMovements : MonoBehaviour
         if (collision.contacts[0].normal.y > 0.5f)
         {
             isGrounded = true;
-            canDoubleJump = false;
+            hasDoubleJumped = false;
             if (isQuickFalling && EstNiveauTroisOuPlus() && landSound != null)
             {
                 audioSource.PlayOneShot(landSound);
