@@ -191,11 +191,11 @@ public class PlayerMovements : MonoBehaviour
     }
 
     /// <summary>
-    /// At most five nuts per level, since nutsThrown starts at zero on every load.
+    /// At most PlayerStats.maxNuts (five) nuts per level, since nutsThrown starts at zero on every load.
     /// </summary>
     void GérerLancerNoisette()
     {
-        if (PlayerStats.hasWeapon && Input.GetKeyDown(KeyCode.F) && nutsThrown < 5)
+        if (PlayerStats.hasWeapon && Input.GetKeyDown(KeyCode.F) && nutsThrown < PlayerStats.maxNuts)
         {
             LancerNoisette();
         }
